@@ -65,7 +65,7 @@ for i in $(seq 40); do xwininfo -root -tree | grep -q '"FensaVik - uno dos tres"
 comprobar "título" '[ "$(xwininfo -root -tree | grep " - uno dos tres\"")" ] && ! xwininfo -root -tree | grep " - uno dos tres\"" | grep -vq "\"FensaVik - "'
 wait $lanzador
 codigo=$?
-comprobar "cliente" '[ $codigo = 0 ] && [ "$(cat $d/salida)" = "$d/bin"$'"'\n'"'"uno dos"$'"'\n'"'tres ] && grep -q ERROR: $d/log/launcher.log'
+comprobar "cliente" '[ $codigo = 0 ] && [ "$(cat $d/salida)" = "$(printf "%s\n" $d/bin "uno dos" tres)" ] && grep -q ERROR: $d/log/launcher.log'
 
 echo "$pasados passed, $fallidos failed"
 [ $fallidos = 0 ]
