@@ -61,8 +61,12 @@ copiar
 cp out/bin/aFensavikClient.exe $d/bin
 http_proxy=http://127.0.0.1:9 mono $d/Launcher.exe "uno dos" tres > $d/salida &
 lanzador=$!
-for i in $(seq 40); do xwininfo -root -tree | grep -q '"FensaVik - uno dos tres"' && break; sleep 0.2; done
-comprobar "título" '[ "$(xwininfo -root -tree | grep " - uno dos tres\"")" ] && ! xwininfo -root -tree | grep " - uno dos tres\"" | grep -vq "\"FensaVik - "'
+for i in $(seq 40); do
+    titulos=$(xwininfo -root -tree | grep ' - uno dos tres"')
+    grep -q '"FensaVik - ' <<< "$titulos" && break
+    sleep 0.2
+done
+comprobar "título" '[ "$titulos" ] && ! grep -vq "\"FensaVik - " <<< "$titulos"'
 wait $lanzador
 codigo=$?
 comprobar "cliente" '[ $codigo = 0 ] && [ "$(cat $d/salida)" = "$(printf "%s\n" $d/bin "uno dos" tres)" ] && grep -q ERROR: $d/log/launcher.log'
