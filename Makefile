@@ -1,5 +1,5 @@
-# Builds the launcher into out/, and beside it the stand-ins it talks to (see README.md).
-all: out/Launcher.exe out/bin/aFensavikClient.exe out/libuser32.so
+# Builds the launcher and its stand-ins into out/ (see README.md).
+all: out/Launcher.exe out/bin/aFensavikClient.exe out/libuser32.so out/servidor.pem
 
 out/Launcher.exe: src/launcher.cs
 	mkdir -p $(@D)
@@ -12,6 +12,10 @@ out/bin/aFensavikClient.exe: stubs/cliente.cs
 out/libuser32.so: stubs/user32.c
 	mkdir -p $(@D)
 	gcc -shared -fPIC -o $@ $< -lX11 -lXRes
+
+out/servidor.pem:
+	mkdir -p $(@D)
+	openssl req -x509 -newkey rsa -nodes -subj /CN=server.example -keyout $@ -out $@
 
 test: all
 	xvfb-run -a bash tests/pruebas.sh

@@ -9,7 +9,7 @@ using System.Runtime.InteropServices;
 
 internal static class Launcher
 {
-    private const string UrlJson = "http://server.example/cliente/fondo/fondo.json";
+    private const string UrlJson = "https://server.example/cliente/fondo/fondo.json";
     private const string Exe = "aFensavikClient.exe";
     private const string Rcc = "graphics_resources.rcc";
 

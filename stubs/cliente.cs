@@ -1,5 +1,5 @@
-// Stand-in for the game client, not the real one: it prints its working folder and then each argument,
-// one per line, and shows one window titled as the client titles its own, which closes after about five seconds.
+// Stand-in for the game client, not the real one: it prints its working folder and each argument, one a line,
+// and shows a window titled as the client's, which closes after about five seconds.
 using System;
 using System.Windows.Forms;
 

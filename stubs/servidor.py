@@ -1,8 +1,9 @@
 #!/usr/bin/env python3
-"""Stand-in for the update server, not the real one: `python3 stubs/servidor.py PORT FOLDER` listens on
-127.0.0.1:PORT and answers a GET with the file under FOLDER at the request's URL path, whether the request
-names a path or, as through a proxy, an absolute URL; 404 when there is none."""
-import http.server, os, sys, urllib.parse
+"""Stand-in for the update server, not the real one: `python3 stubs/servidor.py PORT FOLDER PEM` listens on
+127.0.0.1:PORT and answers a GET with the file under FOLDER at the URL's path, whether the request names
+a path or, through a proxy, an absolute URL; else 404. Behind a CONNECT (https), the same over TLS with PEM's
+key and certificate."""
+import http.server, os, ssl, sys, urllib.parse
 
 
 class Manejador(http.server.BaseHTTPRequestHandler):
@@ -17,5 +18,12 @@ class Manejador(http.server.BaseHTTPRequestHandler):
         self.end_headers()
         self.wfile.write(datos)
 
+    def do_CONNECT(self):
+        self.send_response(200)
+        self.end_headers()
+        Manejador(tls.wrap_socket(self.connection, server_side=True), self.client_address, self.server)
 
+
+tls = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+tls.load_cert_chain(sys.argv[3])
 http.server.HTTPServer(("127.0.0.1", int(sys.argv[1])), Manejador).serve_forever()

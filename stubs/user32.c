@@ -19,7 +19,7 @@ static Display *abrir(void)
     return pantalla;
 }
 
-/* Converts n bytes from one encoding to another into at most m bytes; returns the bytes written. */
+/* Converts n bytes from encoding de into at most m bytes in a; returns the bytes written. */
 static size_t convertir(const char *de, const char *a, char *ent, size_t n, char *sal, size_t m)
 {
     iconv_t c = iconv_open(a, de);

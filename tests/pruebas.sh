@@ -1,15 +1,16 @@
 #!/bin/bash
-# Tests of the launcher's three jobs, after `make`, under xvfb-run: the update against stubs/servidor.py,
-# the client start and the retitling of its window.
+# Tests of the launcher's three jobs against the stand-ins; `make test` runs them under xvfb-run.
 cd "$(dirname "$0")/.."
 pasados=0 fallidos=0
 www=$(mktemp -d) puerto=$((20000 + RANDOM % 20000))
 mkdir -p $www/cliente/fondo $www/otro
-python3 stubs/servidor.py $puerto $www 2> $www.log &
+export XDG_CONFIG_HOME=$www
+cert-sync --user out/servidor.pem > /dev/null
+python3 stubs/servidor.py $puerto $www out/servidor.pem 2> $www.log &
 trap "kill $!" EXIT
 until (exec 3<> /dev/tcp/127.0.0.1/$puerto) 2> /dev/null; do sleep 0.2; done
 
-# copiar: a fresh folder d with the launcher and its user32 from out/, and an empty bin/
+# copiar: a new folder d with the launcher and user32 from out/ and an empty bin/
 copiar() {
     d=$(mktemp -d)
     mkdir $d/bin
@@ -27,7 +28,7 @@ servir() {
         "$1" "$3" "${4:-$(sha256sum < $www/$3 | cut -c1-64)}" > $www/cliente/fondo/fondo.json
 }
 
-# actualizar RECURSO [MARCA]: runs a fresh copy, without the client, with that resource and marker in bin/
+# actualizar RECURSO [MARCA]: runs a new copy, with no client, with that resource and marker in bin/
 actualizar() {
     copiar
     r=$d/bin/graphics_resources.rcc
@@ -39,7 +40,7 @@ actualizar() {
 
 servir v2 nuevo cliente/fondo/a.rcc
 actualizar viejo
-comprobar "nueva versión" '[ "$(cat $r)" = nuevo ] && [ "$(cat $r.bak)" = viejo ] && [ "$(cat $r.fondo)" = v2 ] && grep -q "Fondo actualizado a v2" $d/log/launcher.log'
+comprobar "nueva versión" '[ "$(cat $r)" = nuevo ] && [ "$(cat $r.bak)" = viejo ] && [ "$(cat $r.fondo)" = v2 ] && grep -q CONNECT $www.log && grep -q "Fondo actualizado a v2" $d/log/launcher.log'
 comprobar "sin cliente" '[ $codigo = 1 ] && grep -q "No existe $d/bin/aFensavikClient.exe" $d/log/launcher.log'
 
 servir v3 malo cliente/fondo/b.rcc $(printf 0%.0s {1..64})
@@ -56,7 +57,7 @@ servir v6 igual cliente/fondo/f.rcc
 actualizar igual
 comprobar "ya con el hash" '[ "$(cat $r.fondo)" = v6 ] && [ ! -e $r.bak ] && ! grep -q f.rcc $www.log'
 
-# The update fails (nothing listens on port 9), the client starts all the same and its window is retitled.
+# No update (nothing on port 9); the client starts all the same and its window is retitled.
 copiar
 cp out/bin/aFensavikClient.exe $d/bin
 http_proxy=http://127.0.0.1:9 mono $d/Launcher.exe "uno dos" tres > $d/salida &
